@@ -269,11 +269,11 @@ namespace XAMLRegions
         this.ChangeEnd = removed[removed.Count - 1].End;
       }
 
-      // The new spans are in line order, so their first start and last end bound all current
-      // regions.
+      // A region is added when its end tag is read, so an enclosing region follows the regions
+      // inside it: the smallest start and the last end bound all current regions.
       if (newSpans.Count > 0)
       {
-        this.ChangeStart = Math.Min(this.ChangeStart, newSpans[0].Start);
+        this.ChangeStart = Math.Min(this.ChangeStart, newSpans.Min(s => s.Start));
         this.ChangeEnd = Math.Max(this.ChangeEnd, newSpans[newSpans.Count - 1].End);
       }
 
