@@ -8,7 +8,7 @@ using System.Collections.ObjectModel;
 namespace TextModel
 {
   /// <summary>
-  /// One version of a buffer, linked to the next one by the changes of the edit that made it.
+  /// One version of a buffer, linked to the next one by the changes of the edit that followed it.
   /// </summary>
   internal sealed class TextVersion : ITextVersion
   {
