@@ -296,10 +296,10 @@ namespace XAMLRegions
     private static bool TryGetLevel(string text, int startIndex, out int level)
     {
       level = -1;
-      // The level is only parsed when the line is longer than the tag start plus three characters.
-      var level_pos = startIndex + 3;
-      if (text.Length > level_pos
-          && int.TryParse(text.Substring(startIndex + 1), out level)) {
+      // The level is the number that follows the Region keyword of the tag, as in "#Region 2 Name".
+      Match levelMatch = Regex.Match(text.Substring(startIndex + 1), "Region*:*\\s*(\\d+)\\b", RegexOptions.IgnoreCase);
+      if (levelMatch.Success
+          && int.TryParse(levelMatch.Groups[1].Value, out level)) {
         return true;
       }
 

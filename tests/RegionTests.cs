@@ -72,6 +72,12 @@ namespace XAMLRegions.Tests
         },
         tags.Select(tag => (tag.Span.Span, (string)tag.Tag.CollapsedForm)));
       Assert.All(tags, tag => Assert.True(tag.Tag.IsDefaultCollapsed));
+
+      // A start tag at the open region's level closes it; an end tag at another level closes nothing.
+      Assert.Equal(
+        new[] { (1, 3), (3, 6) },
+        AllTags("<W>\n<!-- #Region 2 A -->\n<a/>\n<!-- #Region 2 B -->\n<b/>\n<!-- #EndRegion 3 -->\n<!-- #EndRegion 2 -->")
+          .Select(tag => (tag.Span.Start.GetContainingLine().LineNumber, tag.Span.End.GetContainingLine().LineNumber)));
     }
 
     [Fact]
