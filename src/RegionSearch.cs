@@ -173,7 +173,7 @@ namespace XAMLRegions
           {
             newRegions.Add(new Region()
             {
-              Name = regionName,
+              Name = partialRegion.Name,
               Level = partialRegion.Level,
               StartLine = partialRegion.StartLine,
               StartOffset = partialRegion.StartOffset,
