@@ -65,7 +65,7 @@ namespace XAMLRegions
     /// <summary>
     /// Return the current snapshot
     /// </summary>
-    internal ITextSnapshot GetCurrentSnapshop()
+    internal ITextSnapshot GetCurrentSnapshot()
     {
       return this.currentSnapshot;
     }
